@@ -9,7 +9,7 @@ namespace eSignAnyWhere_SampleCode
 {
     class Program
     {
-        public const string eSawUrl = "https://www.esign.example";
+        public static string eSawUrl { get { return Properties.Settings.Default.eSawUrl; } }
 
         //Enter your eSignAnyWhere AccountInfos
         private const string UserAccountName = "your.email@domain.com";
@@ -19,6 +19,17 @@ namespace eSignAnyWhere_SampleCode
 
         static void Main(string[] args)
         {
+            // The first argument names the sample, the others are its document paths or its id.
+            var samples = typeof(Program).GetMethods().Concat(typeof(UserManagement).GetMethods()).Where(m => m.IsStatic && m.ReturnType == typeof(void)).ToList();
+            var sample = samples.FirstOrDefault(m => args.Length > 0 && m.Name == args[0]);
+            if (sample == null)
+                Console.WriteLine("Samples:" + Environment.NewLine + string.Join(Environment.NewLine, samples.Select(m => m.Name)));
+            else if (sample.GetParameters().Length == 0)
+                sample.Invoke(null, null);
+            else if (sample.GetParameters()[0].ParameterType == typeof(string[]))
+                sample.Invoke(null, new object[] { args.Skip(1).ToArray() });
+            else
+                sample.Invoke(null, new object[] { args.Length > 1 ? args[1] : sample.Name.EndsWith("FromTemplate") ? TemplateEnvelopeID : null });
             Console.ReadLine();
         }
 
@@ -740,7 +751,7 @@ namespace eSignAnyWhere_SampleCode
                 // URL.
                 string workstepId = readerIn.ReadToEnd();
 
-                workstepRedirectionUrl = @"http://172.16.17.166:50100/Sign.aspx?WorkstepID=" + workstepId;
+                workstepRedirectionUrl = eSawUrl + "/Sign.aspx?WorkstepID=" + workstepId;
                 System.Diagnostics.Process.Start(workstepRedirectionUrl);
 
             }
@@ -790,8 +801,8 @@ namespace eSignAnyWhere_SampleCode
                 {
                     Console.WriteLine("Draft created with id: " + parsedResponse.okInfo.InnerText);
                     // The draft id returned in okInfo is appended to the agent redirect address
-                    // and opened in the default browser.
-                    System.Diagnostics.Process.Start("https://www.esign.example/AgentRedirect/index?draftid=" + parsedResponse.okInfo.InnerText);
+                    // under the server address and opened in the default browser.
+                    System.Diagnostics.Process.Start(eSawUrl + "/AgentRedirect/index?draftid=" + parsedResponse.okInfo.InnerText);
                 }
                 else
                 {

@@ -16,9 +16,9 @@ namespace eSignAnyWhere_SampleCode
         private static UserManagementApi GetUserManagementWebService()
         {
             eSignAnyWhere_SampleCode.eSAW.UserManagement.UserManagementApi uma = new eSignAnyWhere_SampleCode.eSAW.UserManagement.UserManagementApi();
-            // This fixed URL replaces whatever URL the proxy holds by default, so the configured
-            // web service setting is not used here.
-            uma.Url = "https://esaw.example/UserManagementApi.asmx";
+            // The URL is built from the server address setting, like the envelope API's, and
+            // replaces the URL the proxy holds by default.
+            uma.Url = Program.eSawUrl + "/UserManagementApi.asmx";
             // Sends the Windows credentials of the running process for HTTP authentication. The
             // authorization XML is still passed separately on every call.
             uma.Credentials = System.Net.CredentialCache.DefaultCredentials;

@@ -32,5 +32,14 @@ namespace eSignAnyWhere_SampleCode.Properties {
                 return ((string)(this["eSignAnyWhere_SampleCode_eSAW_UserManagement_UserManagementApi"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8080")]
+        public string eSawUrl {
+            get {
+                return ((string)(this["eSawUrl"]));
+            }
+        }
     }
 }
