@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using eSignAnyWhere_SampleCode;
+using StandInServer;
 
 namespace SampleCode.Tests
 {
@@ -13,7 +16,7 @@ namespace SampleCode.Tests
     {
         public static string Run(params string[] args)
         {
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(Start).Assembly.Location));
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             var output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
@@ -27,6 +30,35 @@ namespace SampleCode.Tests
                 Console.SetOut(console);
             }
             return output.ToString();
+        }
+
+        static int port = 8180;
+
+        /// <summary>
+        /// Starts a stand-in server on a port of its own and points the program's setting at it.
+        /// </summary>
+        public static Server StandIn(string organizationKey = Server.DefaultOrganizationKey)
+        {
+            var server = new Server(++port, organizationKey, Server.DefaultUserLoginName, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "templates"));
+            server.Start();
+            eSignAnyWhere_SampleCode.Properties.Settings.Default["eSawUrl"] = "http://localhost:" + port;
+            return server;
+        }
+
+        /// <summary>
+        /// The envelope id that a sample printed.
+        /// </summary>
+        public static string EnvelopeId(string output)
+        {
+            return Regex.Match(output, @"EnvelopeÍD: (\S+)").Groups[1].Value;
+        }
+
+        /// <summary>
+        /// Signs a workstep on the sign page, as a signer's browser does.
+        /// </summary>
+        public static string Sign(string workstepId)
+        {
+            return new WebClient().UploadString(Program.eSawUrl + "/Sign.aspx?WorkstepID=" + workstepId, "");
         }
     }
 }
