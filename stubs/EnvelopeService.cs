@@ -43,14 +43,32 @@ namespace StandInServer
         }
 
         static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+        /// <summary>
+        /// The field markup of a document's text: {{signature:N}} for a signature of the N-th
+        /// signer, {{textbox:NAME}} for a text box that the sender fills in.
+        /// </summary>
+        const string FieldMarkup = @"\{\{(?:signature:(\d+)|textbox:(\w+))\}\}";
 
         readonly string url;
         readonly Dictionary<string, Document> files = new Dictionary<string, Document>();
         public readonly Dictionary<string, Envelope> Envelopes = new Dictionary<string, Envelope>();
+        /// <summary>
+        /// envelope XML of each template; its document is the file of the same id
+        /// </summary>
+        readonly Dictionary<string, string> templates = new Dictionary<string, string>();
 
+        /// <summary>
+        /// Loads the templates: ID.xml is the envelope XML of template ID, ID.pdf its document.
+        /// </summary>
         public EnvelopeService(string url, string templatesFolder)
         {
             this.url = url;
+            foreach (string templateFile in Directory.GetFiles(templatesFolder, "*.xml"))
+            {
+                string id = Path.GetFileNameWithoutExtension(templateFile);
+                templates[id] = System.IO.File.ReadAllText(templateFile);
+                files[id] = new Document { Id = id, FileName = id + ".pdf", Data = System.IO.File.ReadAllBytes(Path.ChangeExtension(templateFile, ".pdf")) };
+            }
         }
 
         static string NewId()
@@ -93,6 +111,27 @@ namespace StandInServer
                     yield return new[] { name.Groups[1].Value, type.Groups[1].Value };
                 }
             }
+        }
+
+        Envelope Waiting(string envelopeId)
+        {
+            Envelope envelope = Find(envelopeId);
+            if (envelope.Status != "Active")
+            {
+                throw new ApiFault("ERR_STATUS", "The envelope is not waiting for a signer, its status is " + envelope.Status + ".");
+            }
+            return envelope;
+        }
+
+        static void Log(Envelope envelope, string text)
+        {
+            envelope.Log.Add(DateTime.UtcNow.ToString("u") + " " + text);
+        }
+
+        string Add(Envelope envelope)
+        {
+            Envelopes[envelope.Id] = envelope;
+            return Server.Ok(envelope.Id);
         }
 
         static XElement Task(string id, string type, int docRefNumber)
@@ -142,8 +181,8 @@ namespace StandInServer
         Envelope NewEnvelope(string envelopeXml, string[] documentIds, string status)
         {
             XElement root = XElement.Parse(envelopeXml);
-            var envelope = new Envelope { Id = NewId(), Name = (string)root.Element("name"), MetaData = (string)root.Element("metaData"), Status = status, SendDate = DateTime.UtcNow };
-            envelope.ExpirationDate = envelope.SendDate.AddDays((int?)root.Element("daysUntilExpire") ?? 28);
+            var envelope = new Envelope { Id = NewId(), Name = (string)root.Element("name"), MetaData = (string)root.Element("metaData"), Status = status,
+                SendDate = status == "Draft" ? DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc) : DateTime.UtcNow, ExpirationDate = DateTime.UtcNow.AddDays((int?)root.Element("daysUntilExpire") ?? 28) };
             foreach (XElement step in root.Elements("steps").Elements("step"))
             {
                 foreach (XElement recipient in step.Elements("recipients").Elements("recipient"))
@@ -177,8 +216,56 @@ namespace StandInServer
                     envelope.Documents[(int)document.Attribute("docRefNumber") - 1].Fields[(string)textBox.Attribute("name")] = (string)textBox.Element("value");
                 }
             }
-            Envelopes[envelope.Id] = envelope;
             return envelope;
+        }
+
+        Envelope FromTemplate(string templateId, string overrideOptionsXml, string status)
+        {
+            string template;
+            if (templateId == null || !templates.TryGetValue(templateId, out template))
+            {
+                throw new ApiFault("ERR_TEMPLATE", "Unknown template id: " + templateId);
+            }
+            XElement options = XElement.Parse(overrideOptionsXml);
+            Envelope envelope = NewEnvelope(template, new[] { templateId }, status);
+            envelope.Name = (string)options.Element("name") ?? envelope.Name;
+            envelope.MetaData = (string)options.Element("metaData") ?? envelope.MetaData;
+            foreach (XElement recipient in options.Elements("recipients").Elements("recipient"))
+            {
+                Replace(envelope, recipient);
+            }
+            return envelope;
+        }
+
+        /// <summary>
+        /// Gives the recipient at the override's orderIndex the override's eMail, firstName and
+        /// lastName; with lookupEMail, only if that is the recipient's e-mail.
+        /// </summary>
+        static void Replace(Envelope envelope, XElement recipientOverride)
+        {
+            int orderIndex = (int)recipientOverride.Element("orderIndex");
+            string lookupEMail = (string)recipientOverride.Element("lookupEMail");
+            if (orderIndex < 0 || orderIndex >= envelope.Recipients.Count
+                || lookupEMail != null && !lookupEMail.Equals(envelope.Recipients[orderIndex].EMail, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ApiFault("ERR_RECIPIENT", "No recipient " + lookupEMail + " at order index " + orderIndex + ".");
+            }
+            Recipient recipient = envelope.Recipients[orderIndex];
+            recipient.EMail = (string)recipientOverride.Element("eMail") ?? recipient.EMail;
+            recipient.FirstName = (string)recipientOverride.Element("firstName") ?? recipient.FirstName;
+            recipient.LastName = (string)recipientOverride.Element("lastName") ?? recipient.LastName;
+        }
+
+        /// <summary>
+        /// The envelopes of the descriptor's status (any, when empty) that wait for the
+        /// descriptor's waitingForRecipient (any, when empty).
+        /// </summary>
+        List<Envelope> Matching(string findEnvelopesDescriptorXml)
+        {
+            XElement descriptor = XElement.Parse(findEnvelopesDescriptorXml);
+            string status = (string)descriptor.Element("status"), waitingFor = (string)descriptor.Element("waitingForRecipient");
+            return Envelopes.Values.Where(e => (string.IsNullOrEmpty(status) || e.Status.Equals(status, StringComparison.OrdinalIgnoreCase))
+                && (string.IsNullOrEmpty(waitingFor) || e.Status == "Active" && waitingFor.Equals(e.Recipients.First(r => r.SignedDate == null).EMail, StringComparison.OrdinalIgnoreCase))).ToList();
         }
 
         public string ValidateAuthorization_v1(string authorizationXML)
@@ -202,7 +289,118 @@ namespace StandInServer
 
         public string SendEnvelope_v1(string authorizationXML, string[] documentIds, string envelopeXML)
         {
-            return Server.Ok(NewEnvelope(envelopeXML, documentIds, "Active").Id);
+            return Add(NewEnvelope(envelopeXML, documentIds, "Active"));
+        }
+
+        /// <summary>
+        /// A step a signer that the documents' field markup names, with its workstep
+        /// configuration, and the text boxes it names; clearFieldMarkupString=1 blanks the
+        /// markup in the stored documents.
+        /// </summary>
+        public string PrepareSendEnvelopeSteps_v1(string authorizationXML, string[] documentIds, string adhocPolicyXML, string prepareSendEnvelopeStepsDescriptorXML)
+        {
+            bool clear = (string)XElement.Parse(prepareSendEnvelopeStepsDescriptorXML).Element("clearFieldMarkupString") == "1";
+            var signatures = new List<Tuple<int, int>>();
+            var addFormFields = new XElement("addFormFields");
+            for (int i = 0; i < documentIds.Length; i++)
+            {
+                Document file = File(documentIds[i]);
+                string text = Latin1.GetString(file.Data);
+                var document = new XElement("document", new XAttribute("docRefNumber", i + 1));
+                foreach (Match field in Regex.Matches(text, FieldMarkup))
+                {
+                    if (field.Groups[1].Success)
+                    {
+                        signatures.Add(Tuple.Create(int.Parse(field.Groups[1].Value), i + 1));
+                    }
+                    else
+                    {
+                        document.Add(new XElement("textBox", new XAttribute("name", field.Groups[2].Value), new XElement("value")));
+                    }
+                }
+                if (document.HasElements)
+                {
+                    addFormFields.Add(document);
+                }
+                if (clear)
+                {
+                    file.Data = Latin1.GetBytes(Regex.Replace(text, FieldMarkup, m => new string(' ', m.Length)));
+                }
+            }
+            var steps = signatures.GroupBy(s => s.Item1).OrderBy(signer => signer.Key).Select(signer => new XElement("step", new XElement("recipientType", "Signer"),
+                new XElement("recipients", new XElement("recipient", new XElement("eMail"), new XElement("firstName"), new XElement("lastName"))),
+                WorkstepConfiguration(adhocPolicyXML, signer.Select((s, k) => Tuple.Create(s.Item2, "Signer" + signer.Key + "Signature" + (k + 1), "Sig")))));
+            return Server.Ok(new XElement("prepareSendEnvelopeStepsResult", new XElement("steps", steps), addFormFields));
+        }
+
+        public string CreateDraft_v1(string authorizationXML, string[] documentIds, string envelopeXML, string draftOptionsXML)
+        {
+            return Add(NewEnvelope(envelopeXML, documentIds, "Draft"));
+        }
+
+        public string SendEnvelopeFromTemplate_v1(string authorizationXML, string templateId, string overrideOptionsXML)
+        {
+            return Add(FromTemplate(templateId, overrideOptionsXML, "Active"));
+        }
+
+        public string CreateDraftFromTemplate_v1(string authorizationXML, string templateId, string overrideOptionsXML, string draftOptionsXML)
+        {
+            return Add(FromTemplate(templateId, overrideOptionsXML, "Draft"));
+        }
+
+        public string SendReminders_v1(string authorizationXML, string envelopeId)
+        {
+            Envelope envelope = Waiting(envelopeId);
+            Log(envelope, "reminder sent to " + envelope.Recipients.First(r => r.SignedDate == null).EMail);
+            return Server.Ok(null);
+        }
+
+        public string CancelEnvelope_v1(string authorizationXML, string envelopeId)
+        {
+            Envelope envelope = Waiting(envelopeId);
+            envelope.Status = "Canceled";
+            Log(envelope, "canceled");
+            return Server.Ok(null);
+        }
+
+        public string RestartEnvelope_v1(string authorizationXML, string envelopeId, int daysUntilExpire)
+        {
+            Envelope envelope = Find(envelopeId);
+            if (envelope.Status == "Completed" || envelope.Status == "Draft")
+            {
+                throw new ApiFault("ERR_STATUS", "An envelope with the status " + envelope.Status + " can't be restarted.");
+            }
+            envelope.Status = "Active";
+            envelope.ExpirationDate = DateTime.UtcNow.AddDays(daysUntilExpire);
+            Log(envelope, "restarted, expires " + envelope.ExpirationDate.ToString("u"));
+            return Server.Ok(null);
+        }
+
+        public string DeleteEnvelope_v1(string authorizationXML, string envelopeId)
+        {
+            Envelopes.Remove(Find(envelopeId).Id);
+            return Server.Ok(null);
+        }
+
+        public string FindEnvelopes_v1(string authorizationXML, string findEnvelopesDescriptorXML)
+        {
+            return Server.Ok(new XElement("envelopeIds", Matching(findEnvelopesDescriptorXML).Select(e => new XElement("envelopeId", e.Id))));
+        }
+
+        public string FindEnvelopes_v2(string authorizationXML, string findEnvelopesDescriptorXML, string detailLevel)
+        {
+            if (detailLevel != "Extended")
+            {
+                return FindEnvelopes_v1(authorizationXML, findEnvelopesDescriptorXML);
+            }
+            return Server.Ok(new XElement("envelopes", Matching(findEnvelopesDescriptorXML).Select(e => new XElement("envelope", new XElement("envelopeId", e.Id),
+                new XElement("name", e.Name), new XElement("status", e.Status), new XElement("sendDate", e.SendDate), new XElement("expirationDate", e.ExpirationDate)))));
+        }
+
+        public string ReplaceRecipient_v1(string authorizationXML, string envelopeId, string recipientOverrideXML)
+        {
+            Replace(Find(envelopeId), XElement.Parse(recipientOverrideXML));
+            return Server.Ok(null);
         }
 
         public string GetEnvelopeById_v1(string authorizationXML, string envelopeId)
@@ -262,7 +460,7 @@ namespace StandInServer
                 return "It is not this workstep's turn: " + recipient.EMail + " signs first.";
             }
             recipient.SignedDate = DateTime.UtcNow;
-            envelope.Log.Add(recipient.SignedDate.Value.ToString("u") + " signed by " + recipient.FirstName + " " + recipient.LastName + " <" + recipient.EMail + ">");
+            Log(envelope, "signed by " + recipient.FirstName + " " + recipient.LastName + " <" + recipient.EMail + ">");
             if (envelope.Recipients.All(r => r.SignedDate != null))
             {
                 envelope.Status = "Completed";
