@@ -12,7 +12,7 @@ namespace eSignAnyWhere_SampleCode
         public static string eSawUrl { get { return Properties.Settings.Default.eSawUrl; } }
 
         //Enter your eSignAnyWhere AccountInfos
-        private const string UserAccountName = "your.email@domain.com";
+        internal const string UserAccountName = "your.email@domain.com";
         private const string OrganizationKey = "your organization key (guid)";
 
         private const string TemplateEnvelopeID = "a683e671-235f-44d3-813b-66d28015c8ef";
@@ -737,19 +737,23 @@ namespace eSignAnyWhere_SampleCode
                 // which the outer catch handles.
                 request.AllowAutoRedirect = false;
 
-                HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
-                if (resp.StatusCode != HttpStatusCode.OK)
+                string workstepId;
+                using (HttpWebResponse resp = (HttpWebResponse)request.GetResponse())
                 {
-                    Console.WriteLine("Invalid status code returned from Server: " + resp.StatusCode);
-                    return;
+                    if (resp.StatusCode != HttpStatusCode.OK)
+                    {
+                        Console.WriteLine("Invalid status code returned from Server: " + resp.StatusCode);
+                        return;
+                    }
+
+                    Stream streamIn = resp.GetResponseStream();
+                    using (StreamReader readerIn = new StreamReader(streamIn))
+                    {
+                        // The whole response body is taken as the workstep id and appended to the
+                        // signing URL.
+                        workstepId = readerIn.ReadToEnd();
+                    }
                 }
-
-                Stream streamIn = resp.GetResponseStream();
-                StreamReader readerIn = new StreamReader(streamIn);
-
-                // The whole response body is taken as the workstep id and appended to the signing
-                // URL.
-                string workstepId = readerIn.ReadToEnd();
 
                 workstepRedirectionUrl = eSawUrl + "/Sign.aspx?WorkstepID=" + workstepId;
                 System.Diagnostics.Process.Start(workstepRedirectionUrl);
@@ -1211,6 +1215,12 @@ namespace eSignAnyWhere_SampleCode
                             {
                                 orderIndex = recipient.OrderIndex;
                             }
+                        }
+
+                        if (orderIndex == -1)
+                        {
+                            Console.WriteLine("No unsigned recipient with this address in the envelope");
+                            continue;
                         }
 
                         string recipientOverride = File.ReadAllText(@"..\..\..\Ressources\RecipientOverride.xml");

@@ -107,10 +107,10 @@ namespace eSignAnyWhere_SampleCode
                 String authXML = Program.GetApiAuthorization();
 
                 // Tells the service where the deleted user's drafts, templates, clipboard and
-                // address book entries are reassigned.
+                // address book entries are reassigned: to the account that runs the samples.
                 string reassignEnvXML =
                     @"<reassignEnvelopesDescriptor>" +
-                    @"  <newRecipient>sample.user@mail.example</newRecipient>" +
+                    @"  <newRecipient>" + Program.UserAccountName + "</newRecipient>" +
                     @"  <reassignDrafts>true</reassignDrafts>" +
                     @"  <reassignTemplates>true</reassignTemplates>" +
                     @"  <reassignClipboard>true</reassignClipboard>" +

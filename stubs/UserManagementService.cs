@@ -45,12 +45,17 @@ namespace StandInServer
 
         public string DeleteUser_v1(string authorizationXML, string userEmail, string reassignEnvelopesDescriptorXML)
         {
-            // Drafts and templates have no owners here, so there is nothing to hand on.
-            XElement.Parse(reassignEnvelopesDescriptorXML);
+            // Drafts and templates have no owners here, so there is nothing to hand on; the
+            // user who takes them over must still be another user of the organization.
+            string newRecipient = (string)XElement.Parse(reassignEnvelopesDescriptorXML).Element("newRecipient");
             XElement user = Find(userEmail);
             if (user == null)
             {
                 throw new ApiFault("ERR_USER", "Unknown user: " + userEmail);
+            }
+            if (Find(newRecipient) == null || Find(newRecipient) == user)
+            {
+                throw new ApiFault("ERR_REASSIGN", "The deleted user's items can't be reassigned to " + newRecipient + ".");
             }
             Users.Remove(user);
             return Server.Ok(null);
