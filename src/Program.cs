@@ -215,18 +215,18 @@ namespace eSignAnyWhere_SampleCode
 
                 //## Make the textbox salesAgentName required in workstep 2:
                 XmlNode salesAgentTextboxNode2 = pdfFormsNode2.SelectSingleNode("pdfFormsGroup/*[@id=\"Dropdown_SalesAgentName\"]");
-                XmlNode salesAgentTextboxNode2IsRquired = salesAgentTextboxNode2.SelectSingleNode("isRequired");
+                XmlNode salesAgentTextboxNode2IsRequired = salesAgentTextboxNode2.SelectSingleNode("isRequired");
                 // The isRequired child may be absent from the returned config. When it is, one is
                 // created in the same document so it can be appended.
-                if (salesAgentTextboxNode2IsRquired != null)
+                if (salesAgentTextboxNode2IsRequired != null)
                 {
-                    salesAgentTextboxNode2IsRquired.InnerText = "1";
+                    salesAgentTextboxNode2IsRequired.InnerText = "1";
                 }
                 else
                 {
-                    salesAgentTextboxNode2IsRquired = config2XmlDoc.CreateElement("isRequired");
-                    salesAgentTextboxNode2IsRquired.InnerText = "1";
-                    salesAgentTextboxNode2.AppendChild(salesAgentTextboxNode2IsRquired);
+                    salesAgentTextboxNode2IsRequired = config2XmlDoc.CreateElement("isRequired");
+                    salesAgentTextboxNode2IsRequired.InnerText = "1";
+                    salesAgentTextboxNode2.AppendChild(salesAgentTextboxNode2IsRequired);
                 }
 
                 // Only the first Task of type FillFormsGroup is matched and made required.
@@ -637,9 +637,9 @@ namespace eSignAnyWhere_SampleCode
                 {
                     XmlElement workstepTaskElem = ((XmlElement)workstepTasksNodeList[i]);
 
-                    XmlAttribute finalizeAttrib = configXmlDoc.CreateAttribute("batchId");
-                    finalizeAttrib.Value = "1";
-                    workstepTaskElem.SetAttributeNode(finalizeAttrib);
+                    XmlAttribute batchIdAttrib = configXmlDoc.CreateAttribute("batchId");
+                    batchIdAttrib.Value = "1";
+                    workstepTaskElem.SetAttributeNode(batchIdAttrib);
                 }
                 #endregion
 
@@ -1004,19 +1004,19 @@ namespace eSignAnyWhere_SampleCode
                     return;
                 }
 
-                var doc = SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)envStatusParsed.okInfo.SelectSingleNode("envelopeStatus"));
+                var envelopeStatus = SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)envStatusParsed.okInfo.SelectSingleNode("envelopeStatus"));
 
                 // Only an envelope whose status text is "completed", in any letter case, is
                 // downloaded.
-                if (doc.EnvelopeStatus.ToLower() != "completed")
+                if (envelopeStatus.EnvelopeStatus.ToLower() != "completed")
                 {
-                    Console.WriteLine("Envelope status is not completed, Status is: "+doc.EnvelopeStatus);
+                    Console.WriteLine("Envelope status is not completed, Status is: "+envelopeStatus.EnvelopeStatus);
                     return;
                 }
 
-                if (!string.IsNullOrWhiteSpace(doc.MetaData))
+                if (!string.IsNullOrWhiteSpace(envelopeStatus.MetaData))
                 {
-                    Console.WriteLine("Metadata: " + doc.MetaData);
+                    Console.WriteLine("Metadata: " + envelopeStatus.MetaData);
                 }
 
                 else
@@ -1034,30 +1034,30 @@ namespace eSignAnyWhere_SampleCode
                 // Each sub-envelope contributes its finished documents and one log document. All
                 // of them are written into the same folder, so equal file names across
                 // sub-envelopes overwrite one another.
-                for (int i = 0; i < doc.SubEnvelopes.Count ; i++)
+                for (int i = 0; i < envelopeStatus.SubEnvelopes.Count ; i++)
                 {
                     
                     var currentDirectory = directory;
-                    for (int j = 0; j < doc.SubEnvelopes[i].FinishedDocuments.DocumentList.Count; j++)
+                    for (int j = 0; j < envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList.Count; j++)
                     {
-                        var docName = doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].DocumentName;
+                        var docName = envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].DocumentName;
                         Console.WriteLine(docName);
                         // A null list and an empty list are both reported as having no form
                         // fields.
-                        if (doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues == null || doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues.Count <= 0)
+                        if (envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues == null || envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues.Count <= 0)
                         {
                             Console.WriteLine(@"No form fields for this document!");
                         }
                         else
                         {                            
-                            for (int k = 0; k < doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues.Count; k++)
+                            for (int k = 0; k < envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues.Count; k++)
                             {
-                                Console.WriteLine("\t" + doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues[k].Key + ": " +
-                                    doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues[k].Value);
+                                Console.WriteLine("\t" + envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues[k].Key + ": " +
+                                    envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].FormFieldValues[k].Value);
                             }
                         }
 
-                        var tempDocDownloadResult = ws.DownloadCompletedDocument_v1(auth, envelopeID, doc.SubEnvelopes[i].FinishedDocuments.DocumentList[j].DocumentId);
+                        var tempDocDownloadResult = ws.DownloadCompletedDocument_v1(auth, envelopeID, envelopeStatus.SubEnvelopes[i].FinishedDocuments.DocumentList[j].DocumentId);
                         SignAnywhereResponse parsedResponse = SignAnywhereResponse.parseResponse(tempDocDownloadResult);
                         // A failed download is reported, and the loop goes on with the next
                         // document instead of stopping.
@@ -1075,7 +1075,7 @@ namespace eSignAnyWhere_SampleCode
                     }
                     // The log document is fetched by its own id through the same download call
                     // used for the documents.
-                    var tempLogDocDownloadResult = ws.DownloadCompletedDocument_v1(auth, envelopeID, doc.SubEnvelopes[i].FinishedDocuments.LogDocId);
+                    var tempLogDocDownloadResult = ws.DownloadCompletedDocument_v1(auth, envelopeID, envelopeStatus.SubEnvelopes[i].FinishedDocuments.LogDocId);
                     SignAnywhereResponse logParsedResponse = SignAnywhereResponse.parseResponse(tempLogDocDownloadResult);
                     if (logParsedResponse.BaseResult == SignAnywhereResponse.Result.Ok)
                     {
@@ -1190,8 +1190,8 @@ namespace eSignAnyWhere_SampleCode
                     for (int i = 0; i < foundEnvelopes.Count; i++)
                     {
                         Console.WriteLine(foundEnvelopes[i].InnerText);
-                        string envelopeStatus = ws.GetEnvelopeById_v1(auth, foundEnvelopes[i].InnerText);
-                        response = SignAnywhereResponse.parseResponse(envelopeStatus);
+                        string envelopeStatusResponse = ws.GetEnvelopeById_v1(auth, foundEnvelopes[i].InnerText);
+                        response = SignAnywhereResponse.parseResponse(envelopeStatusResponse);
 
                         if (response.BaseResult == SignAnywhereResponse.Result.Failed)
                         {
@@ -1201,15 +1201,15 @@ namespace eSignAnyWhere_SampleCode
                             return;
                         }
 
-                        var doc = SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)response.okInfo.SelectSingleNode("envelopeStatus"));
+                        var envelopeStatus = SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)response.okInfo.SelectSingleNode("envelopeStatus"));
 
                         // -1 marks "not found". The loop stops at the first recipient that is both
                         // unsigned and matches the address, comparing the text case-insensitively.
                         int orderIndex = -1;
                         // Only the first sub-envelope's recipients are searched.
-                        for (int j = 0; j < doc.SubEnvelopes[0].Recipients.Count && orderIndex == -1; j++)
+                        for (int j = 0; j < envelopeStatus.SubEnvelopes[0].Recipients.Count && orderIndex == -1; j++)
                         {
-                            var recipient = doc.SubEnvelopes[0].Recipients[j];
+                            var recipient = envelopeStatus.SubEnvelopes[0].Recipients[j];
                             if (recipient.Status.Equals("notsigned", StringComparison.CurrentCultureIgnoreCase)
                                  && recipient.EMail.Equals(recipientEmail, StringComparison.CurrentCultureIgnoreCase))
                             {
@@ -1229,9 +1229,9 @@ namespace eSignAnyWhere_SampleCode
                         // becomes "2", before it goes into the override XML.
                         recipientOverride = recipientOverride.Replace(@"##orderIndex##", XmlConvert.ToString(orderIndex));
 
-                        var headerTemplateResult = ws.ReplaceRecipient_v1(auth, foundEnvelopes[i].InnerText, recipientOverride);
+                        var replaceRecipientResult = ws.ReplaceRecipient_v1(auth, foundEnvelopes[i].InnerText, recipientOverride);
 
-                        SignAnywhereResponse parsedResponse = SignAnywhereResponse.parseResponse(headerTemplateResult);
+                        SignAnywhereResponse parsedResponse = SignAnywhereResponse.parseResponse(replaceRecipientResult);
                         if (parsedResponse.BaseResult != SignAnywhereResponse.Result.Ok)
                         {
                             Console.WriteLine(parsedResponse.Error + Environment.NewLine + parsedResponse.ErrorMsg);
