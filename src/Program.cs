@@ -491,8 +491,7 @@ namespace eSignAnyWhere_SampleCode
                 textBoxNSecondOwner.SelectSingleNode("value").InnerText = "second signername";
 
 
-                var outerXml = envCfgXmlDoc.OuterXml;
-                string sendEnvelopeResponseBody = ws.SendEnvelope_v1(auth, docIds, outerXml);
+                string sendEnvelopeResponseBody = ws.SendEnvelope_v1(auth, docIds, envCfgXmlDoc.OuterXml);
                 SignAnywhereResponse envelopeResponse = SignAnywhereResponse.parseResponse(sendEnvelopeResponseBody);
 
                 if (envelopeResponse.BaseResult == SignAnywhereResponse.Result.Failed)
@@ -777,8 +776,7 @@ namespace eSignAnyWhere_SampleCode
 
             // The caller gets an exception instead of a console message, so each calling method's
             // catch block decides how to report it.
-            var retVal = SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)response.okInfo.SelectSingleNode("envelopeStatus"));
-            return retVal;
+            return SignAnywhereEnvelopeStatus.FromXmlElem((XmlElement)response.okInfo.SelectSingleNode("envelopeStatus"));
         }
 
 

@@ -15,7 +15,7 @@ namespace eSignAnyWhere_SampleCode
     {
         private static UserManagementApi GetUserManagementWebService()
         {
-            eSignAnyWhere_SampleCode.eSAW.UserManagement.UserManagementApi uma = new eSignAnyWhere_SampleCode.eSAW.UserManagement.UserManagementApi();
+            UserManagementApi uma = new UserManagementApi();
             // The URL is built from the server address setting, like the envelope API's, and
             // replaces the URL the proxy holds by default.
             uma.Url = Program.eSawUrl + "/UserManagementApi.asmx";
